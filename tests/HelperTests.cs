@@ -13,6 +13,7 @@ namespace AuthorizeWSID.Tests
     public class HelperTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private string output;
 
         public HelperTests()
         {
@@ -29,10 +30,10 @@ namespace AuthorizeWSID.Tests
         }
 
         /// <summary>
-        /// Writes the request (none when null), runs the helper and returns its result file and
-        /// standard output.
+        /// Writes the request (none when null), runs the helper, keeps its standard output and
+        /// returns its result file.
         /// </summary>
-        private JObject Run(object request, out string output)
+        private JObject Run(object request)
         {
             if (request != null)
             {
@@ -46,8 +47,13 @@ namespace AuthorizeWSID.Tests
             };
             using (Process process = Process.Start(start))
             {
+                bool exited = process.WaitForExit(30000);
+                if (!exited)
+                {
+                    process.Kill();
+                }
+                Assert.True(exited);
                 output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(30000));
             }
             return JObject.Parse(File.ReadAllText(Path.Combine(folder, "AuthorizeWID.json")));
         }
@@ -73,8 +79,74 @@ namespace AuthorizeWSID.Tests
         public void WithoutRequest_ReplacesStaleResultWithEmptyLicence()
         {
             File.WriteAllText(Path.Combine(folder, "AuthorizeWID.json"), "{'account':'stale'}");
-            string output;
-            AssertEmptyLicence(Run(null, out output), false);
+            AssertEmptyLicence(Run(null), false);
+        }
+
+        /// <summary>
+        /// Asks a code and returns it from the line the account service's stand-in "sends".
+        /// </summary>
+        private string SendCode(string account, string type, string operate)
+        {
+            JObject result = Run(new { OpertorModel = "SendVerificationCode", Account = account, AuthorizeType = type, OpereateType = operate });
+            Assert.Equal("0", (string)result["OpertorCode"]);
+            return output.Trim().Substring(output.Trim().Length - 6);
+        }
+
+        private JObject Register(string account, string type, string verifyCode)
+        {
+            return Run(new { OpertorModel = "Register", Account = account, Password = "first", VerifyCode = verifyCode, AuthorizeType = type });
+        }
+
+        private JObject Login(string account, string password)
+        {
+            return Run(new { OpertorModel = "Login", Account = account, Password = password });
+        }
+
+        private string SignedIn()
+        {
+            return (string)JObject.Parse(File.ReadAllText(Path.Combine(folder, "WIDState.json")))["Logon"];
+        }
+
+        [Fact]
+        public void QueryAuthorize_NotSignedIn_WritesEmptyLicence()
+        {
+            AssertEmptyLicence(Run(new { OpertorModel = "QueryAuthorize" }), false);
+        }
+
+        [Fact]
+        public void Register_NeedsTheCodeSentToTheNewAccount()
+        {
+            string code = SendCode("user@example.com", "email", "register");
+            AssertEmptyLicence(Register("user@example.com", "email", "wrong"), true);
+            Assert.Equal("0", (string)Register("user@example.com", "email", code)["OpertorCode"]);
+            AssertEmptyLicence(Run(new { OpertorModel = "SendVerificationCode", Account = "user@example.com", AuthorizeType = "email", OpereateType = "register" }), true);
+        }
+
+        [Fact]
+        public void Login_ChecksThePassword_AndLogoutSignsOut()
+        {
+            Register("user@example.com", "email", SendCode("user@example.com", "email", "register"));
+            AssertEmptyLicence(Login("user@example.com", "other"), true);
+            Assert.Null(SignedIn());
+            // The licence server's stand-in refuses every licence, so a sign-in leaves the
+            // empty-licence record written at the start of the run.
+            AssertEmptyLicence(Login("user@example.com", "first"), false);
+            Assert.Equal("user@example.com", SignedIn());
+            Assert.Equal("0", (string)Run(new { OpertorModel = "Logout" })["OpertorCode"]);
+            Assert.Null(SignedIn());
+        }
+
+        [Fact]
+        public void ResetPassword_SetsANewPasswordForAMobileAccount()
+        {
+            Register("13800000000", "mobile", SendCode("13800000000", "mobile", "register"));
+            string code = SendCode("13800000000", "mobile", "reset");
+            Assert.Contains("Mobile account 13800000000", output);
+            JObject result = Run(new { OpertorModel = "ResetPassword", Account = "13800000000", Password = "second", VerifyCode = code, AuthorizeType = "mobile" });
+            Assert.Equal("0", (string)result["OpertorCode"]);
+            AssertEmptyLicence(Login("13800000000", "first"), true);
+            AssertEmptyLicence(Login("13800000000", "second"), false);
+            Assert.Equal("13800000000", SignedIn());
         }
     }
 }
