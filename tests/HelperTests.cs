@@ -82,14 +82,19 @@ namespace AuthorizeWSID.Tests
             AssertEmptyLicence(Run(null), false);
         }
 
+        private JObject AskCode(string account, string type, string operate)
+        {
+            return Run(new { OpertorModel = "SendVerificationCode", Account = account, AuthorizeType = type, OpereateType = operate });
+        }
+
         /// <summary>
         /// Asks a code and returns it from the line the account service's stand-in "sends".
         /// </summary>
         private string SendCode(string account, string type, string operate)
         {
-            JObject result = Run(new { OpertorModel = "SendVerificationCode", Account = account, AuthorizeType = type, OpereateType = operate });
-            Assert.Equal("0", (string)result["OpertorCode"]);
-            return output.Trim().Substring(output.Trim().Length - 6);
+            Assert.Equal("0", (string)AskCode(account, type, operate)["OpertorCode"]);
+            string line = output.Trim();
+            return line.Substring(line.Length - 6);
         }
 
         private JObject Register(string account, string type, string verifyCode)
@@ -119,7 +124,7 @@ namespace AuthorizeWSID.Tests
             string code = SendCode("user@example.com", "email", "register");
             AssertEmptyLicence(Register("user@example.com", "email", "wrong"), true);
             Assert.Equal("0", (string)Register("user@example.com", "email", code)["OpertorCode"]);
-            AssertEmptyLicence(Run(new { OpertorModel = "SendVerificationCode", Account = "user@example.com", AuthorizeType = "email", OpereateType = "register" }), true);
+            AssertEmptyLicence(AskCode("user@example.com", "email", "register"), true);
         }
 
         [Fact]
