@@ -71,12 +71,16 @@ namespace AuthorizeWSID
                 return;
             }
 
-            // When logged on but the licence is missing or invalid, no result is written here, so
-            // the file from the start of the run, with its empty error fields, remains.
+            // When logged on but the licence is missing or invalid, the empty-licence record is
+            // written with the action's error code and text.
             WAFLicenseInfo wAFLicenseInfo = WID.GetLicense(clientKey);
             if (wAFLicenseInfo != null && wAFLicenseInfo.IsValid)
             {
                 WriteLicenseInfo(wAFLicenseInfo, errorCode, errorText);
+            }
+            else
+            {
+                WriteLicenseInfo(null, errorCode, errorText);
             }
 
             this.bWaied = false;
@@ -92,7 +96,8 @@ namespace AuthorizeWSID
 
         /// <summary>
         /// Each action starts only after licences have loaded. An unrecognised or empty
-        /// OpertorModel starts nothing and never clears the wait flag.
+        /// OpertorModel starts nothing and clears the wait flag, leaving the file from the start
+        /// of the run.
         /// </summary>
         private void OnLoadLicensesCompleted(object sender, SyncCompletedEventArgs e)
         {
@@ -124,6 +129,10 @@ namespace AuthorizeWSID
             else if(this.opertorModel == "QueryAuthorize")
             {
                 this.QueryAuthorize("","");
+            }
+            else
+            {
+                this.bWaied = false;
             }
 
         }

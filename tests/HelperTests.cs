@@ -116,6 +116,8 @@ namespace AuthorizeWSID.Tests
         public void QueryAuthorize_NotSignedIn_WritesEmptyLicence()
         {
             AssertEmptyLicence(Run(new { OpertorModel = "QueryAuthorize" }), false);
+            // A misspelled action starts nothing and leaves the record from the start of the run.
+            AssertEmptyLicence(Run(new { OpertorModel = "Query" }), false);
         }
 
         [Fact]
@@ -133,9 +135,9 @@ namespace AuthorizeWSID.Tests
             Register("user@example.com", "email", SendCode("user@example.com", "email", "register"));
             AssertEmptyLicence(Login("user@example.com", "other"), true);
             Assert.Null(SignedIn());
-            // The licence server's stand-in refuses every licence, so a sign-in leaves the
-            // empty-licence record written at the start of the run.
-            AssertEmptyLicence(Login("user@example.com", "first"), false);
+            // The licence server's stand-in refuses every licence, so a sign-in writes the
+            // empty-licence record with the action's code.
+            Assert.Equal("0", (string)Login("user@example.com", "first")["OpertorCode"]);
             Assert.Equal("user@example.com", SignedIn());
             Assert.Equal("0", (string)Run(new { OpertorModel = "Logout" })["OpertorCode"]);
             Assert.Null(SignedIn());
@@ -150,7 +152,7 @@ namespace AuthorizeWSID.Tests
             JObject result = Run(new { OpertorModel = "ResetPassword", Account = "13800000000", Password = "second", VerifyCode = code, AuthorizeType = "mobile" });
             Assert.Equal("0", (string)result["OpertorCode"]);
             AssertEmptyLicence(Login("13800000000", "first"), true);
-            AssertEmptyLicence(Login("13800000000", "second"), false);
+            Assert.Equal("0", (string)Login("13800000000", "second")["OpertorCode"]);
             Assert.Equal("13800000000", SignedIn());
         }
     }
