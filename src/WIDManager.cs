@@ -14,7 +14,7 @@ namespace AuthorizeWSID
     {
         private const string clientKey = "recoverit_client_win";
         private const string AppKey = "YOUR_APP_KEY";
-        private bool bWaied;
+        private bool waiting;
         private AccountType authorizeType;
         private OpereateType opereateType;
         private string account = "";
@@ -22,7 +22,7 @@ namespace AuthorizeWSID
         private string verifyCode = "";
         private string opertorModel = "";
         private string jsonFilePath = "";
-        private string langageName = "zh-CN";
+        private string languageName = "zh-CN";
 
         public WIDManager()
         {
@@ -43,15 +43,15 @@ namespace AuthorizeWSID
             ReadJson();
             // The request file is read before start-up because the language passed here comes from
             // it; with no "Language" key it stays zh-CN.
-            if (WID.OnStart(WIDManager.clientKey, 4516, this.langageName, WIDManager.AppKey))
+            if (WID.OnStart(WIDManager.clientKey, 4516, this.languageName, WIDManager.AppKey))
             {
-                this.bWaied = true;
+                this.waiting = true;
                 IAsyncTask asyncTask = WID.LoadLicenses(SyncLoadKind.Recursive);
                 asyncTask.Completed += new SyncCompletedHandler(OnLoadLicensesCompleted);
 
                 // Busy-waits until a completion handler clears the flag; if the load or action
                 // task never completes, the process never exits.
-                while (bWaied == true)
+                while (waiting)
                 {
                     Thread.Sleep(100);
                 }
@@ -67,7 +67,7 @@ namespace AuthorizeWSID
             if (!WID.HasLogon)
             {
                 WriteLicenseInfo(null, errorCode, errorText);
-                this.bWaied = false;
+                this.waiting = false;
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace AuthorizeWSID
                 WriteLicenseInfo(null, errorCode, errorText);
             }
 
-            this.bWaied = false;
+            this.waiting = false;
         }
 
         private void OnTaskCompleted(object sender, SyncCompletedEventArgs e)
@@ -91,7 +91,7 @@ namespace AuthorizeWSID
             // The result file reports the action's own error code and text alongside the current
             // licence state.
             this.QueryAuthorize(e.ErrorCode.ToString(), e.ErrorText.ToString());
-            this.bWaied = false;
+            this.waiting = false;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace AuthorizeWSID
             }
             else
             {
-                this.bWaied = false;
+                this.waiting = false;
             }
 
         }
@@ -152,7 +152,7 @@ namespace AuthorizeWSID
                 this.opertorModel = jObject["OpertorModel"].ToString();
                 if (jObject["Language"] != null)
                 {
-                    this.langageName = jObject["Language"].ToString();
+                    this.languageName = jObject["Language"].ToString();
 
                 }
 
@@ -217,12 +217,12 @@ namespace AuthorizeWSID
         private void WriteLicenseInfo(WAFLicenseInfo licenseInfo, string errorCode, string errorText)
         {
             Hashtable hashtable = new Hashtable();
-            string result = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "AuthorizeWID.json");
+            string resultFilePath = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "AuthorizeWID.json");
             // Deleting first means a crash before the writer finishes leaves no result file rather
             // than a stale one.
-            if (File.Exists(result))
+            if (File.Exists(resultFilePath))
             {
-                File.Delete(result);
+                File.Delete(resultFilePath);
             }
             // Null is a placeholder record with every counter "0" and ExpireDate "0000-00-00";
             // values are strings in both branches.
@@ -241,8 +241,8 @@ namespace AuthorizeWSID
                 string mobile = WID.LogonMember.Mobile;
                 // The account shown is the mobile number, falling back to the email when the
                 // mobile is null or empty.
-                string obj = string.IsNullOrEmpty(mobile) ? WID.LogonMember.Email : mobile;
-                hashtable.Add("account", obj);
+                string shownAccount = string.IsNullOrEmpty(mobile) ? WID.LogonMember.Email : mobile;
+                hashtable.Add("account", shownAccount);
                 AuthorizationStatus authorizationStatus = WID.CheckAuth(clientKey, AppKey);
                 // The status is stored as its numeric enum value.
                 hashtable.Add("AuthorizationStatus", ((int)authorizationStatus).ToString());
@@ -258,7 +258,7 @@ namespace AuthorizeWSID
             hashtable.Add("OpertorCode", errorCode);
             hashtable.Add("OpertorValue", errorText);
 
-            using (StreamWriter streamWriter = new StreamWriter(result))
+            using (StreamWriter streamWriter = new StreamWriter(resultFilePath))
             {
                 JsonSerializer jsonSerializer = new JsonSerializer();
                 jsonSerializer.Converters.Add(new Newtonsoft.Json.Converters.JavaScriptDateTimeConverter());
