@@ -172,14 +172,12 @@ namespace AuthorizeWSID
                 }
                 if (jObject["AuthorizeType"] != null)
                 {
-                    string text = jObject["AuthorizeType"].ToString();
-                    ConvertAuthorizeType(text);
+                    ConvertAuthorizeType(jObject["AuthorizeType"].ToString());
                 }
 
                 if (jObject["OpereateType"] != null)
                 {
-                    string text = jObject["OpereateType"].ToString();
-                    ConvertOpereateType(text);
+                    ConvertOpereateType(jObject["OpereateType"].ToString());
                 }
             }
         }
@@ -248,8 +246,7 @@ namespace AuthorizeWSID
                 hashtable.Add("AuthorizationStatus", ((int)authorizationStatus).ToString());
                 hashtable.Add("ExpireDate", licenseInfo.ExpireDate.ToString("yyyy-MM-dd"));
                 hashtable.Add("RemainingNumber", licenseInfo.RemainingNumber.ToString());
-                string value = licenseInfo.IsValid ? "1" : "0";
-                hashtable.Add("IsValid", value);
+                hashtable.Add("IsValid", licenseInfo.IsValid ? "1" : "0");
                 hashtable.Add("UsableNumber", licenseInfo.UsableNumber.ToString());
                 hashtable.Add("UsedNumber", licenseInfo.UsedNumber.ToString());
             }
